@@ -16,6 +16,8 @@ namespace Setup_exe.Tests
     public class Form1Tests : IDisposable
     {
         const string strInstall = "Do you want to install VelteVik VGA driver and utilities?";
+        const string strUtilities = "Do you want to install VelteVik VGA utilities?";
+        const string strSuccess = "Installation success!\nWould you like to view the ReadMe file now?";
         const string strRestart = "Do you want to restart your computer to take effect?";
 
         static readonly string strOutput = Path.GetDirectoryName(typeof(Form1).Assembly.Location);
@@ -85,7 +87,7 @@ namespace Setup_exe.Tests
         public void InstallStoresDriverAndUtilities()
         {
             Start(0, true, strInstall);
-            Click("btnYes", "Installation success!\nWould you like to view the ReadMe file now?");
+            Click("btnYes", strSuccess);
             Assert.Single(DriverStore());
             Assert.NotNull(State("VelteVik.msi.installed"));
         }
@@ -93,8 +95,8 @@ namespace Setup_exe.Tests
         [Fact]
         public void NoDriverInstallsUtilitiesOnly()
         {
-            Start(0, false, "Do you want to install VelteVik VGA utilities?");
-            Click("btnYes", "Installation success!\nWould you like to view the ReadMe file now?");
+            Start(0, false, strUtilities);
+            Click("btnYes", strSuccess);
             Assert.Empty(DriverStore());
             Assert.NotNull(State("VelteVik.msi.installed"));
         }
@@ -136,8 +138,8 @@ namespace Setup_exe.Tests
         public void ReadMeOpensInWordPad()
         {
             Assert.Equal(0x0409, Module1.GetSystemDefaultLangID());	//the test command runs with LANG=en_US.UTF-8
-            Start(0, false, "Do you want to install VelteVik VGA utilities?");
-            Click("btnYes", "Installation success!\nWould you like to view the ReadMe file now?");
+            Start(0, false, strUtilities);
+            Click("btnYes", strSuccess);
             Click("btnYes", strRestart);
             Assert.Equal("ReadME.rtf", State("wordpad.txt"));
         }
@@ -188,7 +190,7 @@ namespace Setup_exe.Tests
             Environment.SetEnvironmentVariable("PATH", strBin + ":" + strPath);
             try
             {
-                Start(0, false, "Do you want to install VelteVik VGA utilities?");
+                Start(0, false, strUtilities);
                 Click("btnYes", "Installing . . .");
                 ProgressBar bar = (ProgressBar)form.Controls["progressBar1"];
                 WaitFor(() => bar.Value >= 8);
