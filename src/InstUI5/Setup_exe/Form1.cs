@@ -76,7 +76,7 @@ namespace Setup_exe
                     strText = "Do you want to uninstall VelteVik VGA utilities?";
                 }
             }
-            else if (m_nFunc == 2)	//run readiness audit
+            else if (m_nFunc == 2)	//run Windows System Assessment Tool
             {
                 strText = Module1.GetLangStr("01004");
                 if (strText == null) 
@@ -421,7 +421,7 @@ namespace Setup_exe
                             m_strRet = "Uninstallation success!";
                         break;
                         
-                    case 2:		//windows readyness audit
+                    case 2:		//Windows System Assessment Tool
                         Module1.g_nInstallState = 1;
                         strText = Module1.GetLangStr("01013");
                         m_strRet = strText;
@@ -452,7 +452,7 @@ namespace Setup_exe
                             m_strRet = "Uninstallation failure!";
                         bUninstall = true;
                         break;
-                    case 2 :	//windows readyness audit
+                    case 2 :	//Windows System Assessment Tool
                         strIntl = Module1.GetLangStr("01014");
                         m_strRet = strIntl;
                         if (strIntl == null)

@@ -23,7 +23,7 @@ namespace Setup_exe
                 switch (strArg.ToLower())
                 {
                     case "/u" :	nFunc = 1; break;	//uninstall
-                    case "/a" :	nFunc = 2; break;	//run readiness audit
+                    case "/a" :	nFunc = 2; break;	//run Windows System Assessment Tool
                     case "/nodriver" :	bDriver = false; break;
                 }
             }
@@ -82,7 +82,7 @@ namespace Setup_exe
                         nRet = RunTool("msiexec.exe", "/x " + strMsi + " /qn", out strOut);
                     break;
 
-                case 2 :	//windows readyness audit
+                case 2 :	//Windows System Assessment Tool
                     nRet = RunTool("winsat.exe", "formal", out strOut);
                     break;
             }
